@@ -88,7 +88,7 @@ namespace Gardenor.Otd
         public static void RegisterDiagnosisCallback(IntPtr pContext, PtrCallback callback, IntPtr destination)
         {
             if (OtdDllLoader.OtdRegisterDiagnosisCallback(pContext, Marshal.GetFunctionPointerForDelegate(callback), destination) != 0)
-                throw new OtdException("RegisterRawtouchCallback failed.");
+                throw new OtdException("RegisterDiagnosisCallback failed.");
         }
 
         public static void UnregisterDiagnosisCallback(IntPtr pContext)
@@ -406,7 +406,7 @@ namespace Gardenor.Otd
                     devIds = new DeviceID[buffer_count];
                     for (int i = 0; i < count; i++)
                         devIds[i] = (DeviceID)Marshal.PtrToStructure(
-                            (IntPtr)((int)(IntPtr)pbuffer + Marshal.SizeOf(Enum.GetUnderlyingType(typeof(DeviceID))) * i),
+                            (IntPtr)((long)(IntPtr)pbuffer + Marshal.SizeOf(Enum.GetUnderlyingType(typeof(DeviceID))) * i),
                             Enum.GetUnderlyingType(typeof(DeviceID)));
 
                 }

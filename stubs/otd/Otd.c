@@ -1,0 +1,273 @@
+/*
+ * Stand-in of the native Otd driver library (Otd.dll) and of the Gardenor touch screens behind it.
+ * Not the real driver: a plain, memory-backed device for running Gardenor.Otd where no driver or
+ * touch screen exists. Every entry point has the signature of its delegate in OtdDll.OtdDllLoader;
+ * 0 means done, anything else failed.
+ *
+ * Touch screens come from OTD_STANDIN_DEVICES ("path=serial;path=serial"), read once, and from
+ * OtdStandInPlug / OtdStandInUnplug; OtdStandInReport plays a touch screen sending a report.
+ * Those three are the stand-in's own and are called by tests only.
+ */
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+#define DONE 0
+#define FAIL 1
+#define MAX_SCREENS 16
+#define MAX_MANAGERS 16
+#define MAX_NOTIFICATIONS 16
+#define REPORT_KINDS 4 /* diagnosis, raw touch, touch, virtual key */
+#define ARRIVAL 0
+#define REMOVE_COMPLETE 1
+
+typedef void (*EnumCallback)(void *destination, const char *path, const uint16_t *sn);
+typedef void (*NotificationCallback)(void *destination, uint8_t action, const char *path);
+typedef void (*ReportCallback)(void *destination, const void *data);
+
+typedef struct
+{
+    int plugged, open;
+    char path[128], serial[64];
+} Screen;
+
+typedef struct
+{
+    int used;
+    Screen *screen;
+    ReportCallback callbacks[REPORT_KINDS];
+    void *destinations[REPORT_KINDS];
+} CallbackManager;
+
+typedef struct
+{
+    int used;
+    NotificationCallback callback;
+    void *destination;
+} Notification;
+
+static Screen screens[MAX_SCREENS];
+static CallbackManager managers[MAX_MANAGERS];
+static Notification notifications[MAX_NOTIFICATIONS];
+
+/* A handle is its slot's index + 1. */
+#define SLOT(array, count, handle) ((uintptr_t)(handle) - 1 < (count) && (array)[(uintptr_t)(handle) - 1].used ? &(array)[(uintptr_t)(handle) - 1] : NULL)
+#define HANDLE(array, item) ((void *)(uintptr_t)((item) - (array) + 1))
+
+static void plug(const char *path, const char *serial);
+
+/* Plugs the touch screens of OTD_STANDIN_DEVICES, once. */
+static void load(void)
+{
+    static int loaded;
+    char *list, *item, *save;
+    if (loaded)
+        return;
+    loaded = 1;
+    list = getenv("OTD_STANDIN_DEVICES") ? strdup(getenv("OTD_STANDIN_DEVICES")) : NULL;
+    for (item = list ? strtok_r(list, ";", &save) : NULL; item; item = strtok_r(NULL, ";", &save))
+    {
+        char *serial = strchr(item, '=');
+        if (serial)
+        {
+            *serial++ = 0;
+            plug(item, serial);
+        }
+    }
+    free(list);
+}
+
+static Screen *find(const char *path)
+{
+    load();
+    for (int i = 0; i < MAX_SCREENS; i++)
+        if (screens[i].plugged && strcmp(screens[i].path, path) == 0)
+            return &screens[i];
+    return NULL;
+}
+
+/* The serial number in UTF-16 with its terminator; returns its length in characters. */
+static size_t serialNumber(const Screen *s, uint16_t *sn)
+{
+    size_t n = 0;
+    do
+        sn[n] = (uint8_t)s->serial[n];
+    while (s->serial[n++]);
+    return n;
+}
+
+static Screen *screen(void *handle)
+{
+    uintptr_t i = (uintptr_t)handle - 1;
+    return i < MAX_SCREENS && screens[i].open ? &screens[i] : NULL;
+}
+
+static void notify(uint8_t action, const char *path)
+{
+    for (int i = 0; i < MAX_NOTIFICATIONS; i++)
+        if (notifications[i].used)
+            notifications[i].callback(notifications[i].destination, action, path);
+}
+
+static void plug(const char *path, const char *serial)
+{
+    Screen *s = find(path);
+    for (int i = 0; !s && i < MAX_SCREENS; i++)
+        if (!screens[i].plugged)
+            s = &screens[i];
+    if (!s)
+        return;
+    memset(s, 0, sizeof *s);
+    s->plugged = 1;
+    snprintf(s->path, sizeof s->path, "%s", path);
+    snprintf(s->serial, sizeof s->serial, "%s", serial);
+}
+
+void OtdStandInPlug(const char *path, const char *serial)
+{
+    plug(path, serial);
+    notify(ARRIVAL, path);
+}
+
+void OtdStandInUnplug(const char *path)
+{
+    Screen *s = find(path);
+    if (!s)
+        return;
+    s->plugged = s->open = 0;
+    notify(REMOVE_COMPLETE, path);
+}
+
+/* The touch screen at path sends a report: the callbacks of that kind get the driver's copy of it. */
+uint32_t OtdStandInReport(const char *path, uint8_t kind, const void *data, uint32_t length)
+{
+    static uint8_t report[256];
+    Screen *s = find(path);
+    if (!s || kind >= REPORT_KINDS || length > sizeof report)
+        return FAIL;
+    memcpy(report, data, length);
+    for (int i = 0; i < MAX_MANAGERS; i++)
+        if (managers[i].used && managers[i].screen == s && managers[i].callbacks[kind])
+            managers[i].callbacks[kind](managers[i].destinations[kind], report);
+    return DONE;
+}
+
+void OtdEnumTouchScreens(EnumCallback callback, void *destination)
+{
+    load();
+    for (int i = 0; i < MAX_SCREENS; i++)
+        if (screens[i].plugged)
+        {
+            uint16_t sn[sizeof screens[i].serial];
+            serialNumber(&screens[i], sn);
+            callback(destination, screens[i].path, sn);
+        }
+}
+
+uint32_t OtdOpenTouchScreen(const char *path, void **handle)
+{
+    Screen *s = find(path);
+    if (!s)
+        return FAIL;
+    s->open = 1;
+    *handle = HANDLE(screens, s);
+    return DONE;
+}
+
+uint32_t OtdCloseTouchScreen(void *handle)
+{
+    Screen *s = screen(handle);
+    if (!s)
+        return FAIL;
+    s->open = 0;
+    return DONE;
+}
+
+/* Asked with too small a buffer, it gives the size it needs in bytes. */
+uint32_t OtdGetTouchScreenSerialNumber(void *handle, uint16_t *sn, uint32_t snSize, uint32_t *snSizeRequired)
+{
+    Screen *s = screen(handle);
+    uint16_t buffer[sizeof s->serial];
+    if (!s)
+        return FAIL;
+    *snSizeRequired = serialNumber(s, buffer) * sizeof(uint16_t);
+    if (!sn || snSize < *snSizeRequired)
+        return FAIL;
+    memcpy(sn, buffer, *snSizeRequired);
+    return DONE;
+}
+
+uint32_t OtdCreateCallbackManager(void **context, void *device)
+{
+    Screen *s = screen(device);
+    for (int i = 0; s && i < MAX_MANAGERS; i++)
+        if (!managers[i].used)
+        {
+            memset(&managers[i], 0, sizeof managers[i]);
+            managers[i].used = 1;
+            managers[i].screen = s;
+            *context = HANDLE(managers, &managers[i]);
+            return DONE;
+        }
+    return FAIL;
+}
+
+uint32_t OtdDeleteCallbackManager(void *context)
+{
+    CallbackManager *cm = SLOT(managers, MAX_MANAGERS, context);
+    if (!cm)
+        return FAIL;
+    cm->used = 0;
+    return DONE;
+}
+
+static uint32_t setCallback(void *context, int kind, ReportCallback callback, void *destination)
+{
+    CallbackManager *cm = SLOT(managers, MAX_MANAGERS, context);
+    if (!cm)
+        return FAIL;
+    cm->callbacks[kind] = callback;
+    cm->destinations[kind] = destination;
+    return DONE;
+}
+
+uint32_t OtdRegisterDiagnosisCallback(void *cm, ReportCallback callback, void *destination) { return setCallback(cm, 0, callback, destination); }
+uint32_t OtdUnregisterDiagnosisCallback(void *cm) { return setCallback(cm, 0, NULL, NULL); }
+uint32_t OtdRegisterRawtouchCallback(void *cm, ReportCallback callback, void *destination) { return setCallback(cm, 1, callback, destination); }
+uint32_t OtdUnregisterRawtouchCallback(void *cm) { return setCallback(cm, 1, NULL, NULL); }
+uint32_t OtdRegisterTouchCallback(void *cm, ReportCallback callback, void *destination) { return setCallback(cm, 2, callback, destination); }
+uint32_t OtdUnregisterTouchCallback(void *cm) { return setCallback(cm, 2, NULL, NULL); }
+uint32_t OtdRegisterVirtualKeyCallback(void *cm, ReportCallback callback, void *destination) { return setCallback(cm, 3, callback, destination); }
+uint32_t OtdUnregisterVirtualKeyCallback(void *cm) { return setCallback(cm, 3, NULL, NULL); }
+
+uint32_t OtdUnregisterAllCallback(void *context)
+{
+    uint32_t result = DONE;
+    for (int kind = 0; kind < REPORT_KINDS; kind++)
+        result |= setCallback(context, kind, NULL, NULL);
+    return result;
+}
+
+uint32_t OtdCreateTouchScreenNotification(void **handle, NotificationCallback callback, void *destination)
+{
+    for (int i = 0; i < MAX_NOTIFICATIONS; i++)
+        if (!notifications[i].used)
+        {
+            notifications[i].used = 1;
+            notifications[i].callback = callback;
+            notifications[i].destination = destination;
+            *handle = HANDLE(notifications, &notifications[i]);
+            return DONE;
+        }
+    return FAIL;
+}
+
+uint32_t OtdDeleteTouchScreenNotification(void *handle)
+{
+    Notification *n = SLOT(notifications, MAX_NOTIFICATIONS, handle);
+    if (!n)
+        return FAIL;
+    n->used = 0;
+    return DONE;
+}
