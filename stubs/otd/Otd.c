@@ -8,6 +8,7 @@
  * OtdStandInPlug / OtdStandInUnplug; OtdStandInReport plays a touch screen sending a report.
  * Those three are the stand-in's own and are called by tests only.
  */
+#include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -21,6 +22,13 @@
 #define REPORT_KINDS 4 /* diagnosis, raw touch, touch, virtual key */
 #define ARRIVAL 0
 #define REMOVE_COMPLETE 1
+#define BOARDS 3 /* the main board 0 and its slaves 1 and 2 */
+#define FLASH_AREAS 3 /* storage, setting, swap */
+#define SECTOR_COUNT 4
+#define SECTOR_SIZE 256
+#define CHIP_ID 0x0D7D0001u
+#define FIRMWARE_MAJOR 3
+#define FIRMWARE_MINOR 7
 
 typedef void (*EnumCallback)(void *destination, const char *path, const uint16_t *sn);
 typedef void (*NotificationCallback)(void *destination, uint8_t action, const char *path);
@@ -28,8 +36,41 @@ typedef void (*ReportCallback)(void *destination, const void *data);
 
 typedef struct
 {
+    uint8_t R, G, B;
+} ColorRgb;
+
+typedef struct
+{
+    uint16_t Value;
+} LedPwm;
+
+typedef struct
+{
+    uint8_t Major, Minor;
+} Version;
+
+typedef struct
+{
+    uint32_t Id, FlashSize;
+} ChipInformation;
+
+typedef struct
+{
+    uint16_t Period, Length;
+} BeepParameter;
+
+typedef struct
+{
+    uint8_t id, status, light;
+    LedPwm pwm, settingPwm, ccbSettingPwm;
+} Board;
+
+typedef struct
+{
     int plugged, open;
     char path[128], serial[64];
+    uint8_t dataMode, workingMode;
+    Board boards[BOARDS];
 } Screen;
 
 typedef struct
@@ -120,6 +161,8 @@ static void plug(const char *path, const char *serial)
         return;
     memset(s, 0, sizeof *s);
     s->plugged = 1;
+    for (uint8_t devId = 0; devId < BOARDS; devId++)
+        s->boards[devId].id = devId;
     snprintf(s->path, sizeof s->path, "%s", path);
     snprintf(s->serial, sizeof s->serial, "%s", serial);
 }
@@ -270,4 +313,176 @@ uint32_t OtdDeleteTouchScreenNotification(void *handle)
         return FAIL;
     n->used = 0;
     return DONE;
+}
+
+static Board *board(void *handle, uint8_t devId)
+{
+    Screen *s = screen(handle);
+    return s && devId < BOARDS ? &s->boards[devId] : NULL;
+}
+
+/* One line on standard error, for a command whose effect no get reads. */
+static uint8_t say(const char *format, ...)
+{
+    va_list args;
+    va_start(args, format);
+    fputs("Otd stand-in: ", stderr);
+    vfprintf(stderr, format, args);
+    fputc('\n', stderr);
+    va_end(args);
+    return DONE;
+}
+
+/* A get and a set of one value kept per touch screen or per board. */
+#define SCREEN_VALUE(result, Get, Set, type, field) \
+    result Get(void *handle, type *value) { Screen *s = screen(handle); if (!s) return FAIL; *value = s->field; return DONE; } \
+    result Set(void *handle, type value) { Screen *s = screen(handle); if (!s) return FAIL; s->field = value; return DONE; }
+#define BOARD_VALUE(Get, Set, type, field) \
+    uint8_t Get(void *handle, uint8_t devId, type *value) { Board *b = board(handle, devId); if (!b) return FAIL; *value = b->field; return DONE; } \
+    uint8_t Set(void *handle, uint8_t devId, type value) { Board *b = board(handle, devId); if (!b) return FAIL; b->field = value; return DONE; }
+/* A command on a board that only changes state no get reads. */
+#define BOARD_COMMAND(name) \
+    uint8_t name(void *handle, uint8_t devId) { return board(handle, devId) ? say(#name " board %u", devId) : FAIL; }
+
+SCREEN_VALUE(uint32_t, OtdGetTouchScreenDataMode, OtdSetTouchScreenDataMode, uint8_t, dataMode)
+SCREEN_VALUE(uint32_t, OtdGetTouchScreenWorkingMode, OtdSetTouchScreenWorkingMode, uint8_t, workingMode)
+BOARD_VALUE(OtdGetDeviceID, OtdSetDeviceID, uint8_t, id)
+BOARD_VALUE(OtdGetDeviceStatus, OtdSetDeviceStatus, uint8_t, status)
+BOARD_VALUE(OtdGetDeviceLight, OtdSetDeviceLight, uint8_t, light)
+BOARD_VALUE(OtdGetLightSourcePwm, OtdSetLightSourcePwm, LedPwm, pwm)
+BOARD_VALUE(OtdGetSettingLightSourcePwm, OtdSetSettingLightSourcePwm, LedPwm, settingPwm)
+BOARD_COMMAND(OtdSetProtectFlash)
+BOARD_COMMAND(OtdSetResetDevice)
+
+/* The link test: the board sends back the bytes it was given. */
+uint8_t OtdGetTest(void *handle, uint8_t devId, const uint8_t *dataOut, uint8_t dataOutLength, uint8_t *dataIn, uint8_t *dataInLength)
+{
+    if (!board(handle, devId) || dataOutLength > *dataInLength)
+        return FAIL;
+    if (dataOutLength)
+        memcpy(dataIn, dataOut, dataOutLength);
+    *dataInLength = dataOutLength;
+    return DONE;
+}
+
+uint8_t OtdSetTest(void *handle, uint8_t devId, const uint8_t *dataOut, uint8_t dataOutLength)
+{
+    char text[3 * 255 + 1] = "";
+    if (!board(handle, devId))
+        return FAIL;
+    for (int i = 0; i < dataOutLength; i++)
+        sprintf(text + 3 * i, " %02X", dataOut[i]);
+    return say("OtdSetTest board %u:%s", devId, text);
+}
+
+uint8_t OtdSetColor(void *handle, uint8_t devId, ColorRgb value)
+{
+    return board(handle, devId) ? say("OtdSetColor board %u: R %u G %u B %u", devId, value.R, value.G, value.B) : FAIL;
+}
+
+uint8_t OtdSetBeep(void *handle, uint8_t devId, BeepParameter beep)
+{
+    return board(handle, devId) ? say("OtdSetBeep board %u: Period %u Length %u", devId, beep.Period, beep.Length) : FAIL;
+}
+
+uint8_t OtdSetPenStatus(void *handle, uint8_t devId, uint8_t penStatus)
+{
+    return board(handle, devId) ? say("OtdSetPenStatus board %u: %u", devId, penStatus) : FAIL;
+}
+
+/* The CCB setting keeps the setting light-source PWM; the cache is what OtdSetSettingLightSourcePwm sets. */
+uint8_t OtdSetCacheSaveToCcbSetting(void *handle, uint8_t devId)
+{
+    Board *b = board(handle, devId);
+    if (!b)
+        return FAIL;
+    b->ccbSettingPwm = b->settingPwm;
+    return DONE;
+}
+
+uint8_t OtdSetCacheLoadFromCcbSetting(void *handle, uint8_t devId)
+{
+    Board *b = board(handle, devId);
+    if (!b)
+        return FAIL;
+    b->settingPwm = b->ccbSettingPwm;
+    return DONE;
+}
+
+uint8_t OtdGetDeviceVersion(void *handle, uint8_t devId, Version *version)
+{
+    if (!board(handle, devId))
+        return FAIL;
+    version->Major = FIRMWARE_MAJOR;
+    version->Minor = FIRMWARE_MINOR;
+    return DONE;
+}
+
+uint8_t OtdGetChipInformation(void *handle, uint8_t devId, ChipInformation *ci)
+{
+    if (!board(handle, devId))
+        return FAIL;
+    ci->Id = CHIP_ID;
+    ci->FlashSize = FLASH_AREAS * SECTOR_COUNT * SECTOR_SIZE;
+    return DONE;
+}
+
+/* The main board answers with its slaves' ids; asked with too small a buffer, it fails with the count it needs. */
+uint8_t OtdGetAllSlaveID(void *handle, uint8_t devId, uint8_t *devIds, uint8_t *count)
+{
+    uint8_t slaves = devId == 0 ? BOARDS - 1 : 0;
+    if (!board(handle, devId))
+        return FAIL;
+    if (*count < slaves)
+    {
+        *count = slaves;
+        return FAIL;
+    }
+    for (int i = 0; i < slaves; i++)
+        devIds[i] = screen(handle)->boards[i + 1].id;
+    *count = slaves;
+    return DONE;
+}
+
+/* The characteristics are the touch screen's serial number and the board's id and status. */
+static const char *const characteristicKeys[] = { "SerialNumber", "DeviceID", "DeviceStatus" };
+#define CHARACTERISTICS (sizeof characteristicKeys / sizeof *characteristicKeys)
+
+static uint8_t characteristic(void *handle, uint8_t devId, uint8_t index, int value, char *data, uint8_t *length)
+{
+    Board *b = board(handle, devId);
+    char text[128];
+    size_t n;
+    if (!b || index >= CHARACTERISTICS)
+        return FAIL;
+    if (!value)
+        snprintf(text, sizeof text, "%s", characteristicKeys[index]);
+    else if (index == 0)
+        snprintf(text, sizeof text, "%s", screen(handle)->serial);
+    else
+        snprintf(text, sizeof text, "%u", index == 1 ? b->id : b->status);
+    n = strlen(text);
+    if (n > *length)
+        return FAIL;
+    memcpy(data, text, n);
+    *length = (uint8_t)n;
+    return DONE;
+}
+
+uint8_t OtdGetCharacteristicCount(void *handle, uint8_t devId, uint8_t *count)
+{
+    if (!board(handle, devId))
+        return FAIL;
+    *count = CHARACTERISTICS;
+    return DONE;
+}
+
+uint8_t OtdGetIndexedCharacteristicKey(void *handle, uint8_t devId, uint8_t index, char *data, uint8_t *length)
+{
+    return characteristic(handle, devId, index, 0, data, length);
+}
+
+uint8_t OtdGetIndexedCharacteristicValue(void *handle, uint8_t devId, uint8_t index, char *data, uint8_t *length)
+{
+    return characteristic(handle, devId, index, 1, data, length);
 }
