@@ -26,6 +26,11 @@
 #define FLASH_AREAS 3 /* storage, setting, swap */
 #define SECTOR_COUNT 4
 #define SECTOR_SIZE 256
+#define IMAGE_WIDTH 64
+#define IMAGE_HEIGHT 16
+#define IP_BLOCKS 4
+#define BLOCK_SIZE 60 /* OtdDll.MAX_DATA_SIZE */
+#define AREA_SIZE (IP_BLOCKS * BLOCK_SIZE)
 #define CHIP_ID 0x0D7D0001u
 #define FIRMWARE_MAJOR 3
 #define FIRMWARE_MINOR 7
@@ -61,8 +66,41 @@ typedef struct
 
 typedef struct
 {
+    uint16_t SectorCount, SectorSize;
+} SectorInfo;
+
+typedef struct
+{
+    uint16_t SectorIndex, Offset;
+} DataIndex;
+
+typedef struct
+{
+    uint16_t Width, Height;
+} ImageInformation;
+
+typedef struct
+{
+    uint16_t ParamLength, ResultLength;
+} CommandInformation;
+
+typedef struct
+{
+    uint16_t BlockCount;
+    uint8_t BlockSize;
+} PacketInformation;
+
+enum { STORAGE, SETTING, SWAP };
+enum { IP_SETTING, IP_SETTING_CACHE, IP_CONTEXT, IP_CONTEXT_CACHE, IP_PARAM, IP_AREAS };
+
+typedef struct
+{
     uint8_t id, status, light;
     LedPwm pwm, settingPwm, ccbSettingPwm;
+    uint8_t flash[FLASH_AREAS][SECTOR_COUNT][SECTOR_SIZE];
+    uint8_t image[IMAGE_WIDTH * IMAGE_HEIGHT];
+    uint8_t ip[IP_AREAS][AREA_SIZE], result[AREA_SIZE];
+    uint16_t resultLength;
 } Board;
 
 typedef struct
@@ -485,4 +523,256 @@ uint8_t OtdGetIndexedCharacteristicKey(void *handle, uint8_t devId, uint8_t inde
 uint8_t OtdGetIndexedCharacteristicValue(void *handle, uint8_t devId, uint8_t index, char *data, uint8_t *length)
 {
     return characteristic(handle, devId, index, 1, data, length);
+}
+
+/* Copies length bytes between data and memory at offset; fails past the end of its size. */
+static uint8_t copy(uint8_t *memory, size_t size, size_t offset, void *data, size_t length, int write)
+{
+    if (offset + length > size)
+        return FAIL;
+    if (write)
+        memcpy(memory + offset, data, length);
+    else
+        memcpy(data, memory + offset, length);
+    return DONE;
+}
+
+/* Flash, per board: storage, setting and swap areas of SECTOR_COUNT sectors. */
+static uint8_t flashBlock(void *handle, uint8_t devId, int area, DataIndex at, uint8_t *buffer, uint8_t length, int write)
+{
+    Board *b = board(handle, devId);
+    return b && at.SectorIndex < SECTOR_COUNT ? copy(b->flash[area][at.SectorIndex], SECTOR_SIZE, at.Offset, buffer, length, write) : FAIL;
+}
+
+static uint8_t flashErase(void *handle, uint8_t devId, int area, uint16_t sectorIndex)
+{
+    Board *b = board(handle, devId);
+    if (!b || sectorIndex >= SECTOR_COUNT)
+        return FAIL;
+    memset(b->flash[area][sectorIndex], 0xFF, SECTOR_SIZE);
+    return DONE;
+}
+
+static uint8_t flashCopy(void *handle, uint8_t devId, int fromArea, uint16_t from, int toArea, uint16_t to)
+{
+    Board *b = board(handle, devId);
+    if (!b || from >= SECTOR_COUNT || to >= SECTOR_COUNT)
+        return FAIL;
+    memcpy(b->flash[toArea][to], b->flash[fromArea][from], SECTOR_SIZE);
+    return DONE;
+}
+
+static uint8_t sectorInfo(void *handle, uint8_t devId, SectorInfo *info)
+{
+    if (!board(handle, devId))
+        return FAIL;
+    info->SectorCount = SECTOR_COUNT;
+    info->SectorSize = SECTOR_SIZE;
+    return DONE;
+}
+
+uint8_t OtdGetStorageInfo(void *handle, uint8_t devId, SectorInfo *info) { return sectorInfo(handle, devId, info); }
+uint8_t OtdSetStorageErase(void *handle, uint8_t devId, uint16_t sectorIndex) { return flashErase(handle, devId, STORAGE, sectorIndex); }
+uint8_t OtdGetStorageBlock(void *handle, uint8_t devId, DataIndex at, uint8_t *buffer, uint8_t length) { return flashBlock(handle, devId, STORAGE, at, buffer, length, 0); }
+uint8_t OtdSetStorageBlock(void *handle, uint8_t devId, DataIndex at, uint8_t *buffer, uint8_t length) { return flashBlock(handle, devId, STORAGE, at, buffer, length, 1); }
+uint8_t OtdGetSettingInfo(void *handle, uint8_t devId, SectorInfo *info) { return sectorInfo(handle, devId, info); }
+uint8_t OtdSetSettingErase(void *handle, uint8_t devId, uint16_t sectorIndex) { return flashErase(handle, devId, SETTING, sectorIndex); }
+uint8_t OtdGetSettingBlock(void *handle, uint8_t devId, DataIndex at, uint8_t *buffer, uint8_t length) { return flashBlock(handle, devId, SETTING, at, buffer, length, 0); }
+uint8_t OtdSetSettingBlock(void *handle, uint8_t devId, DataIndex at, uint8_t *buffer, uint8_t length) { return flashBlock(handle, devId, SETTING, at, buffer, length, 1); }
+uint8_t OtdSetSwapErase(void *handle, uint8_t devId, uint16_t sectorIndex) { return flashErase(handle, devId, SWAP, sectorIndex); }
+uint8_t OtdGetSwapBlock(void *handle, uint8_t devId, DataIndex at, uint8_t *buffer, uint8_t length) { return flashBlock(handle, devId, SWAP, at, buffer, length, 0); }
+uint8_t OtdSetSwapBlock(void *handle, uint8_t devId, DataIndex at, uint8_t *buffer, uint8_t length) { return flashBlock(handle, devId, SWAP, at, buffer, length, 1); }
+
+uint8_t OtdSetSwapLoadFromStorage(void *handle, uint8_t devId, uint16_t swapSectorIndex, uint16_t objectSectorIndex)
+{
+    return flashCopy(handle, devId, STORAGE, objectSectorIndex, SWAP, swapSectorIndex);
+}
+
+uint8_t OtdSetSwapSaveToStorage(void *handle, uint8_t devId, uint16_t swapSectorIndex, uint16_t objectSectorIndex)
+{
+    return flashCopy(handle, devId, SWAP, swapSectorIndex, STORAGE, objectSectorIndex);
+}
+
+/* Image, per board: a frame computed from the capture mode, the live light-source PWM and each pixel's place. */
+uint8_t OtdGetImageInformation(void *handle, uint8_t devId, ImageInformation *info)
+{
+    if (!board(handle, devId))
+        return FAIL;
+    info->Width = IMAGE_WIDTH;
+    info->Height = IMAGE_HEIGHT;
+    return DONE;
+}
+
+uint8_t OtdSetCaptureImage(void *handle, uint8_t devId, uint8_t mode)
+{
+    Board *b = board(handle, devId);
+    if (!b)
+        return FAIL;
+    for (int y = 0; y < IMAGE_HEIGHT; y++)
+        for (int x = 0; x < IMAGE_WIDTH; x++)
+            b->image[y * IMAGE_WIDTH + x] = (uint8_t)(mode * 40 + b->pwm.Value / 8 + x * 3 + y * 5);
+    return DONE;
+}
+
+uint8_t OtdSetProcessImage(void *handle, uint8_t devId)
+{
+    Board *b = board(handle, devId);
+    if (!b)
+        return FAIL;
+    for (int i = 0; i < IMAGE_WIDTH * IMAGE_HEIGHT; i++)
+        b->image[i] = 255 - b->image[i];
+    return DONE;
+}
+
+uint8_t ODT_SetImageDeviceId(void *handle, uint8_t devId, uint8_t imageDeviceId)
+{
+    return board(handle, devId) ? say("ODT_SetImageDeviceId board %u: %u", devId, imageDeviceId) : FAIL;
+}
+
+uint8_t OtdGetImageBlock(void *handle, uint8_t devId, uint16_t blockIndex, uint8_t *buffer, uint8_t length)
+{
+    Board *b = board(handle, devId);
+    return b ? copy(b->image, sizeof b->image, (size_t)blockIndex * length, buffer, length, 0) : FAIL;
+}
+
+/*
+ * Image processor, per board: a setting and a context area of IP_BLOCKS blocks, each with a cache.
+ * Command cmdId with parameters p gives ResultLength bytes r[i] = cmdId + i + p[i % ParamLength].
+ */
+static const CommandInformation commands[] = { [1] = { 8, 8 }, [2] = { 60, 4 }, [3] = { 120, 120 } };
+#define COMMANDS (sizeof commands / sizeof *commands)
+
+static uint8_t ipBlock(void *handle, uint8_t devId, int area, unsigned blockIndex, uint8_t *data, uint8_t length, int write)
+{
+    Board *b = board(handle, devId);
+    return b && blockIndex < IP_BLOCKS && length <= BLOCK_SIZE ? copy(b->ip[area], AREA_SIZE, blockIndex * BLOCK_SIZE, data, length, write) : FAIL;
+}
+
+/* Gives the whole block to a caller's buffer of *length bytes. */
+static uint8_t ipBlockOut(void *handle, uint8_t devId, int area, unsigned blockIndex, uint8_t *data, uint8_t *length)
+{
+    if (*length < BLOCK_SIZE)
+        return FAIL;
+    *length = BLOCK_SIZE;
+    return ipBlock(handle, devId, area, blockIndex, data, BLOCK_SIZE, 0);
+}
+
+static uint8_t ipCopy(void *handle, uint8_t devId, int from, int to)
+{
+    Board *b = board(handle, devId);
+    if (!b)
+        return FAIL;
+    memcpy(b->ip[to], b->ip[from], AREA_SIZE);
+    return DONE;
+}
+
+static uint8_t packetInfo(void *handle, uint8_t devId, PacketInformation *info)
+{
+    if (!board(handle, devId))
+        return FAIL;
+    info->BlockCount = IP_BLOCKS;
+    info->BlockSize = BLOCK_SIZE;
+    return DONE;
+}
+
+uint8_t OtdGetImageProcessorSettingInformation(void *handle, uint8_t devId, PacketInformation *info) { return packetInfo(handle, devId, info); }
+uint8_t OtdGetImageProcessorContextInformation(void *handle, uint8_t devId, PacketInformation *info) { return packetInfo(handle, devId, info); }
+uint8_t OtdSetCacheLoadFromImageProcessorSetting(void *handle, uint8_t devId) { return ipCopy(handle, devId, IP_SETTING, IP_SETTING_CACHE); }
+uint8_t OtdSetCacheSaveToImageProcessorSetting(void *handle, uint8_t devId) { return ipCopy(handle, devId, IP_SETTING_CACHE, IP_SETTING); }
+uint8_t OtdSetCacheLoadFromImageProcessorContext(void *handle, uint8_t devId) { return ipCopy(handle, devId, IP_CONTEXT, IP_CONTEXT_CACHE); }
+uint8_t OtdSetCacheSaveToImageProcessorContext(void *handle, uint8_t devId) { return ipCopy(handle, devId, IP_CONTEXT_CACHE, IP_CONTEXT); }
+uint8_t OtdGetCacheOfImageProcessorSetting(void *handle, uint8_t devId, uint8_t blockIndex, uint8_t *data, uint8_t *length) { return ipBlockOut(handle, devId, IP_SETTING_CACHE, blockIndex, data, length); }
+uint8_t OtdSetCacheOfImageProcessorSetting(void *handle, uint8_t devId, uint8_t blockIndex, uint8_t *data, uint8_t length) { return ipBlock(handle, devId, IP_SETTING_CACHE, blockIndex, data, length, 1); }
+uint8_t OtdGetCacheOfImageProcessorContext(void *handle, uint8_t devId, uint8_t blockIndex, uint8_t *data, uint8_t *length) { return ipBlockOut(handle, devId, IP_CONTEXT_CACHE, blockIndex, data, length); }
+uint8_t OtdSetCacheOfImageProcessorContext(void *handle, uint8_t devId, uint8_t blockIndex, uint8_t *data, uint8_t length) { return ipBlock(handle, devId, IP_CONTEXT_CACHE, blockIndex, data, length, 1); }
+uint8_t ODT_Expired_GetAlgorithmBufferFromCache(void *handle, uint8_t devId, uint16_t blockIndex, uint8_t *buffer, uint8_t length) { return ipBlock(handle, devId, IP_SETTING_CACHE, blockIndex, buffer, length, 0); }
+uint8_t ODT_Expired_SetAlgorithmBufferToCache(void *handle, uint8_t devId, uint16_t blockIndex, uint8_t *buffer, uint8_t length) { return ipBlock(handle, devId, IP_SETTING_CACHE, blockIndex, buffer, length, 1); }
+
+uint8_t OtdGetImageProcessorCommandInformation(void *handle, uint8_t devId, uint8_t cmdId, CommandInformation *info)
+{
+    if (!board(handle, devId) || cmdId >= COMMANDS || !commands[cmdId].ResultLength)
+        return FAIL;
+    *info = commands[cmdId];
+    return DONE;
+}
+
+/* Runs a command on the parameters in one of the board's areas. */
+static uint8_t run(void *handle, uint8_t devId, uint8_t cmdId, int area)
+{
+    Board *b = board(handle, devId);
+    CommandInformation c;
+    if (OtdGetImageProcessorCommandInformation(handle, devId, cmdId, &c))
+        return FAIL;
+    for (int i = 0; i < c.ResultLength; i++)
+        b->result[i] = (uint8_t)(cmdId + i + b->ip[area][i % c.ParamLength]);
+    b->resultLength = c.ResultLength;
+    return DONE;
+}
+
+/* Runs a command and gives its whole result to a caller's buffer of *length bytes. */
+static uint8_t runAndGive(void *handle, uint8_t devId, uint8_t cmdId, int area, uint8_t *data, uint8_t *length)
+{
+    Board *b = board(handle, devId);
+    if (run(handle, devId, cmdId, area) || b->resultLength > *length)
+        return FAIL;
+    *length = (uint8_t)b->resultLength;
+    return copy(b->result, b->resultLength, 0, data, b->resultLength, 0);
+}
+
+/* Writes the parameters into one of the board's areas, then runs the command on them. */
+static uint8_t writeAndRun(void *handle, uint8_t devId, uint8_t cmdId, int area, uint8_t *data, uint8_t length)
+{
+    Board *b = board(handle, devId);
+    return b && !copy(b->ip[area], AREA_SIZE, 0, data, length, 1) ? run(handle, devId, cmdId, area) : FAIL;
+}
+
+uint8_t OtdSetImageProcessorCommandParam(void *handle, uint8_t devId, uint16_t blockIndex, uint8_t *data, uint8_t length)
+{
+    Board *b = board(handle, devId);
+    return b && length <= BLOCK_SIZE ? copy(b->ip[IP_PARAM], AREA_SIZE, (size_t)blockIndex * BLOCK_SIZE, data, length, 1) : FAIL;
+}
+
+uint8_t OtdSetExecuteImageProcessorCommand(void *handle, uint8_t devId, uint8_t cmdId)
+{
+    return run(handle, devId, cmdId, IP_PARAM);
+}
+
+uint8_t OtdGetImageProcessorCommandResult(void *handle, uint8_t devId, uint16_t blockIndex, uint8_t *data, uint8_t *length)
+{
+    Board *b = board(handle, devId);
+    size_t offset = (size_t)blockIndex * BLOCK_SIZE;
+    size_t n = b && offset < b->resultLength ? b->resultLength - offset : 0;
+    if (!n)
+        return FAIL;
+    if (n > BLOCK_SIZE)
+        n = BLOCK_SIZE;
+    if (n > *length)
+        return FAIL;
+    *length = (uint8_t)n;
+    return copy(b->result, b->resultLength, offset, data, n, 0);
+}
+
+uint8_t OtdSetExecuteImageProcessorCommandDirect(void *handle, uint8_t devId, uint8_t cmdId, uint8_t *data, uint8_t *length)
+{
+    return writeAndRun(handle, devId, cmdId, IP_PARAM, data, *length);
+}
+
+uint8_t OtdGetExecuteImageProcessorCommandDirect(void *handle, uint8_t devId, uint8_t cmdId, uint8_t *data, uint8_t *length)
+{
+    return runAndGive(handle, devId, cmdId, IP_PARAM, data, length);
+}
+
+uint8_t OtdSetExecuteImageProcessorCommandByCache(void *handle, uint8_t devId, uint8_t cmdId, uint8_t *data, uint8_t *length)
+{
+    return writeAndRun(handle, devId, cmdId, IP_SETTING_CACHE, data, *length);
+}
+
+uint8_t OtdGetExecuteImageProcessorCommandByCache(void *handle, uint8_t devId, uint8_t cmdId, uint8_t *data, uint8_t *length)
+{
+    return runAndGive(handle, devId, cmdId, IP_SETTING_CACHE, data, length);
+}
+
+uint8_t ODT_Expired_GetExeAlgorithmBufferByCache(void *handle, uint8_t devId, uint8_t cmdId, uint8_t *data, uint8_t *length)
+{
+    return runAndGive(handle, devId, cmdId, IP_SETTING_CACHE, data, length);
 }
