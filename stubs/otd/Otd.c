@@ -34,6 +34,8 @@
 #define CHIP_ID 0x0D7D0001u
 #define FIRMWARE_MAJOR 3
 #define FIRMWARE_MINOR 7
+#define DRIVER_MAJOR 2
+#define DRIVER_MINOR 4
 
 typedef void (*EnumCallback)(void *destination, const char *path, const uint16_t *sn);
 typedef void (*NotificationCallback)(void *destination, uint8_t action, const char *path);
@@ -90,6 +92,11 @@ typedef struct
     uint8_t BlockSize;
 } PacketInformation;
 
+typedef struct
+{
+    uint32_t Value;
+} Parameters; /* CcbParameters, FcbParameters */
+
 enum { STORAGE, SETTING, SWAP };
 enum { IP_SETTING, IP_SETTING_CACHE, IP_CONTEXT, IP_CONTEXT_CACHE, IP_PARAM, IP_AREAS };
 
@@ -101,6 +108,7 @@ typedef struct
     uint8_t image[IMAGE_WIDTH * IMAGE_HEIGHT];
     uint8_t ip[IP_AREAS][AREA_SIZE], result[AREA_SIZE];
     uint16_t resultLength;
+    Parameters fcb;
 } Board;
 
 typedef struct
@@ -108,6 +116,7 @@ typedef struct
     int plugged, open;
     char path[128], serial[64];
     uint8_t dataMode, workingMode;
+    Parameters ccb;
     Board boards[BOARDS];
 } Screen;
 
@@ -447,13 +456,18 @@ uint8_t OtdSetCacheLoadFromCcbSetting(void *handle, uint8_t devId)
     return DONE;
 }
 
-uint8_t OtdGetDeviceVersion(void *handle, uint8_t devId, Version *version)
+static uint8_t giveVersion(void *handle, uint8_t devId, Version *version, uint8_t major, uint8_t minor)
 {
     if (!board(handle, devId))
         return FAIL;
-    version->Major = FIRMWARE_MAJOR;
-    version->Minor = FIRMWARE_MINOR;
+    version->Major = major;
+    version->Minor = minor;
     return DONE;
+}
+
+uint8_t OtdGetDeviceVersion(void *handle, uint8_t devId, Version *version)
+{
+    return giveVersion(handle, devId, version, FIRMWARE_MAJOR, FIRMWARE_MINOR);
 }
 
 uint8_t OtdGetChipInformation(void *handle, uint8_t devId, ChipInformation *ci)
@@ -775,4 +789,49 @@ uint8_t OtdGetExecuteImageProcessorCommandByCache(void *handle, uint8_t devId, u
 uint8_t ODT_Expired_GetExeAlgorithmBufferByCache(void *handle, uint8_t devId, uint8_t cmdId, uint8_t *data, uint8_t *length)
 {
     return runAndGive(handle, devId, cmdId, IP_SETTING_CACHE, data, length);
+}
+
+/* Firmware upgrade: the board's driver version is a fixed fact; the upgrade steps only print. */
+uint8_t OtdGetDriverVersion(void *handle, uint8_t devId, Version *version)
+{
+    return giveVersion(handle, devId, version, DRIVER_MAJOR, DRIVER_MINOR);
+}
+
+BOARD_COMMAND(OtdSetUpgradeBegin)
+BOARD_COMMAND(OtdSetEraseCrc)
+BOARD_COMMAND(OtdSetSetCrc)
+BOARD_COMMAND(OtdSetCheckCrc)
+BOARD_COMMAND(OtdSetUpgradeEnd)
+BOARD_COMMAND(OtdSetDriverUpdate)
+
+uint8_t OtdParameterDriverUpdate(void *handle, uint8_t updateType)
+{
+    return screen(handle) ? say("OtdParameterDriverUpdate type %u", updateType) : FAIL;
+}
+
+/* The debug context is the board's image-processor context. */
+uint8_t OtdGetDebugContextInformation(void *handle, uint8_t devId, PacketInformation *info)
+{
+    return packetInfo(handle, devId, info);
+}
+
+uint8_t OtdGetDebugContextBlock(void *handle, uint8_t devId, uint16_t blockIndex, uint8_t *data, uint8_t *length)
+{
+    return ipBlockOut(handle, devId, IP_CONTEXT, blockIndex, data, length);
+}
+
+/* CCB parameters per touch screen, FCB parameters per board; erased, they are zero. */
+SCREEN_VALUE(uint8_t, OtdParameterCcbGet, OtdParameterCcbSet, Parameters, ccb)
+BOARD_VALUE(OtdParameterFcbGet, OtdParameterFcbSet, Parameters, fcb)
+
+uint8_t OtdParameterCcbErase(void *handle)
+{
+    Parameters erased = { 0 };
+    return OtdParameterCcbSet(handle, erased);
+}
+
+uint8_t OtdParameterFcbErase(void *handle, uint8_t devId)
+{
+    Parameters erased = { 0 };
+    return OtdParameterFcbSet(handle, devId, erased);
 }
