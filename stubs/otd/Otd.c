@@ -175,7 +175,7 @@ static Screen *find(const char *path)
     return NULL;
 }
 
-/* The serial number in UTF-16 with its terminator; returns its length in characters. */
+/* The serial number (ASCII) in UTF-16 with its terminator; returns its length in characters. */
 static size_t serialNumber(const Screen *s, uint16_t *sn)
 {
     size_t n = 0;
