@@ -33,6 +33,7 @@ namespace Gardenor.Otd
                 };
 
             OtdDllLoader.OtdEnumTouchScreens(Marshal.GetFunctionPointerForDelegate(callback), IntPtr.Zero);
+            GC.KeepAlive(callback);
 
             return dev.ToArray();
         }
