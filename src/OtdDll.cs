@@ -407,7 +407,7 @@ namespace Gardenor.Otd
                     devIds = new DeviceID[buffer_count];
                     for (int i = 0; i < count; i++)
                         devIds[i] = (DeviceID)Marshal.PtrToStructure(
-                            (IntPtr)((long)(IntPtr)pbuffer + Marshal.SizeOf(Enum.GetUnderlyingType(typeof(DeviceID))) * i),
+                            (IntPtr)((long)pbuffer + Marshal.SizeOf(Enum.GetUnderlyingType(typeof(DeviceID))) * i),
                             Enum.GetUnderlyingType(typeof(DeviceID)));
 
                 }
